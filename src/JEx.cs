@@ -105,7 +105,7 @@ namespace JsonExtract
         private static string GetOutputFilePath(string outputDir, string className)
         {
             // Resolve the source code file path and make sure it stays within the output directory.
-            string filePath = Path.GetFullPath(string.Format("{0}\\jx_{1}.cs", outputDir, className));
+            string filePath = Path.GetFullPath(Path.Combine(outputDir, string.Format("jx_{0}.cs", className)));
             // The trailing separator stops a sibling like "out2" from passing a prefix check
             // against "out".
             string baseDir = Path.GetFullPath(outputDir).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
