@@ -23,6 +23,12 @@ namespace JsonExtract
         /// </summary>
         private Dictionary<JTokenType, string> _typeMap;
 
+        /// <summary>
+        /// Class names already taken in the current extraction; ignoring case keeps two names from
+        /// sharing a file on a case-insensitive disk.
+        /// </summary>
+        private HashSet<string> _classNames;
+
         #endregion
 
         #region Ctor
@@ -31,8 +37,8 @@ namespace JsonExtract
         {
             _typeMap = new Dictionary<JTokenType, string>();
 
-            // The array and object entries are format patterns; AddProperty and ResolveArray build
-            // these names themselves, so the patterns are never filled in.
+            // The array and object entries are format patterns; ResolveArray fills in the array
+            // pattern for nested arrays, and the object names are built by WriteObject.
             _typeMap.Add(JTokenType.Array, "{0}[]");
             _typeMap.Add(JTokenType.Boolean, "bool");
             _typeMap.Add(JTokenType.Bytes, "byte[]");
@@ -70,6 +76,7 @@ namespace JsonExtract
 
             // Extract the object structure into C# source code files.
             JObject jObj = JObject.Parse(json);
+            _classNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { mainClassName };
             // The return value is the main class name, which nothing here needs.
             WriteObject(outputDir, mainClassName, jObj);
         }
@@ -81,15 +88,15 @@ namespace JsonExtract
         private string WriteObject(string outputDir, string className, JObject jObj)
         {
             // Create the source code file.
-            StreamWriter sw = File.CreateText(GetOutputFilePath(outputDir, className));
-            // The class name is the JSON key with a "jx_" prefix, so every generated class shares
-            // that prefix.
+            using StreamWriter sw = File.CreateText(GetOutputFilePath(outputDir, className));
+            // The class name is the JSON key, numbered if taken, with a "jx_" prefix, so every
+            // generated class shares that prefix.
             sw.WriteLine(string.Format("public class jx_{0}", className));
             sw.WriteLine("{");
 
             // Write the object's properties.
             foreach(JProperty jProp in jObj.Properties())
-                AddProperty(outputDir, ref sw, jProp);
+                AddProperty(outputDir, sw, jProp);
 
             sw.WriteLine("}"); // End class
             sw.Flush();
@@ -115,22 +122,26 @@ namespace JsonExtract
         }
 
         /// <summary>
-        /// sw is never reassigned here, so the ref only passes the same writer on; the nested
-        /// object goes to its own file while this writer stays open.
+        /// The nested object goes to its own file while this writer stays open; a key already
+        /// taken by another class gets a number, so no class file is reopened or overwritten.
         /// </summary>
-        private void AddProperty(string outputDir, ref StreamWriter sw, JProperty jProp)
+        private void AddProperty(string outputDir, StreamWriter sw, JProperty jProp)
         {
             // Write an object's property.
             string jsonType = string.Empty;
+            string className = jProp.Name;
+            if(jProp.Value.Type == JTokenType.Object || jProp.Value.Type == JTokenType.Array)
+                for(int i = 2; !_classNames.Add(className); i++)
+                    className = jProp.Name + i;
 
             // JObject - Recursively write the sub-object.
             if(jProp.Value.Type == JTokenType.Object)
-                jsonType = WriteObject(outputDir, jProp.Name, (JObject)jProp.Value);
+                jsonType = WriteObject(outputDir, className, (JObject)jProp.Value);
             // JArray - Scan the contents of the array to figure out what the array object contains.
             else if(jProp.Value.Type == JTokenType.Array)
             {
                 // An empty array gives an empty type, which leads to the error comment below.
-                jsonType = ResolveArray(outputDir, jProp.Name, (JArray)jProp.Value);
+                jsonType = ResolveArray(outputDir, className, (JArray)jProp.Value);
                 if(!jsonType.Equals(string.Empty))
                     jsonType += "[]"; // Add the array suffix in case an object was extracted.
             }
@@ -164,6 +175,13 @@ namespace JsonExtract
                 // JObject - Recursively write the sub-object.
                 if(jToken.Type == JTokenType.Object)
                     type = WriteObject(outputDir, name, (JObject)jToken);
+                // JArray - Resolve the inner array and fill in the array pattern with its type.
+                else if(jToken.Type == JTokenType.Array)
+                {
+                    string innerType = ResolveArray(outputDir, name, (JArray)jToken);
+                    if(!innerType.Equals(string.Empty))
+                        type = string.Format(_typeMap[JTokenType.Array], innerType);
+                }
                 // All other types.
                 else if(_typeMap.ContainsKey(jToken.Type))
                     type = _typeMap[jToken.Type];

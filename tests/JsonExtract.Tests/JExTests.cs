@@ -41,7 +41,8 @@ namespace JsonExtract.Tests
             string jsonPath = Path.Combine(_dir, "in.json");
             string outDir = Path.Combine(_dir, "out");
             File.WriteAllText(jsonPath, "{\"name\":\"Ada\",\"age\":36,\"height\":1.65,\"active\":true,\"born\":\"1815-12-10T00:00:00\"," +
-                "\"address\":{\"city\":\"London\"},\"phones\":[{\"number\":\"123\"}],\"tags\":[1,\"a\"],\"notes\":[],\"spouse\":null}");
+                "\"address\":{\"city\":\"London\"},\"phones\":[{\"number\":\"123\"}],\"tags\":[1,\"a\"],\"notes\":[],\"spouse\":null," +
+                "\"grid\":[[1,2]],\"work\":{\"address\":{\"zip\":\"N1\"}}}");
 
             Assert.StartsWith("Conversion done.", RunMain(jsonPath, outDir, "Person"));
 
@@ -57,11 +58,17 @@ namespace JsonExtract.Tests
                 "public string[] jx_tags { get; set; }",
                 "// ExtractError: Type 'Array' for object 'notes' was not found. { get; set; }",
                 "// ExtractError: Type 'Null' for object 'spouse' was not found. { get; set; }",
+                "public long[][] jx_grid { get; set; }",
+                "public jx_work jx_work { get; set; }",
                 "}" }, File.ReadAllLines(Path.Combine(outDir, "jx_Person.cs")));
             Assert.Equal(new[] { "public class jx_address", "{", "public string jx_city { get; set; }", "}" },
                 File.ReadAllLines(Path.Combine(outDir, "jx_address.cs")));
             Assert.Equal(new[] { "public class jx_phones", "{", "public string jx_number { get; set; }", "}" },
                 File.ReadAllLines(Path.Combine(outDir, "jx_phones.cs")));
+            Assert.Equal(new[] { "public class jx_work", "{", "public jx_address2 jx_address { get; set; }", "}" },
+                File.ReadAllLines(Path.Combine(outDir, "jx_work.cs")));
+            Assert.Equal(new[] { "public class jx_address2", "{", "public string jx_zip { get; set; }", "}" },
+                File.ReadAllLines(Path.Combine(outDir, "jx_address2.cs")));
         }
 
         [Fact]
