@@ -45,13 +45,13 @@ namespace JsonExtract
             _typeMap.Add(JTokenType.Comment, "string");
             _typeMap.Add(JTokenType.Date, "DateTime");
             _typeMap.Add(JTokenType.Float, "float");
-            _typeMap.Add(JTokenType.Guid, "GUID");
+            _typeMap.Add(JTokenType.Guid, "Guid");
             _typeMap.Add(JTokenType.Integer, "long");
             _typeMap.Add(JTokenType.Object, "jx_{0}");
             _typeMap.Add(JTokenType.String, "string");
             _typeMap.Add(JTokenType.TimeSpan, "TimeSpan");
             _typeMap.Add(JTokenType.Undefined, "object");
-            _typeMap.Add(JTokenType.Uri, "URI");
+            _typeMap.Add(JTokenType.Uri, "Uri");
         }
 
         #endregion
